@@ -42,7 +42,7 @@ namespace OlbConnector
 
         private void uninitialize()
         {
-            _dataManager.Uninitialize();
+            _dataManager?.Uninitialize();
         }
 
         public DataManager GetDataManager()
@@ -70,11 +70,10 @@ namespace OlbConnector
             {
                 int cnt = 0;
                 Collection<string> command = new Collection<string>();
-                // A negative count makes the loop below never reach i == cnt, so it keeps adding
-                // empty strings from exhausted input.
+                // A negative count reads no lines, and the empty command fails below.
                 if (Int32.TryParse(ReadConsoleLine(), out cnt))
                 {
-                    for (int i = 0; i != cnt; ++i)
+                    for (int i = 0; i < cnt; ++i)
                     {
                         command.Add(ReadConsoleLine());
                     }
